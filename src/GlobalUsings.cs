@@ -1,0 +1,2 @@
+global using Structs = SdlUtils.Structs;
+global using Enums = SdlUtils.Enums;

@@ -1,0 +1,81 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Resources;
+using SdlUtils.Enums;
+
+namespace SdlUtils
+{
+    public static class Utils
+    {
+        public enum LogType
+        {
+            LogFile,
+            ERROR
+        }
+
+        public static string LogFileName = Path.Combine(Path.GetTempPath(), "ChannelManagement.log");
+
+        /// <summary>
+        /// Writes the exception to the log file; a failure to write is ignored.
+        /// </summary>
+        public static void WriteLog(Exception pException, LogType pLogType = LogType.LogFile)
+        {
+            try
+            {
+                File.AppendAllText(LogFileName, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + pLogType + ": " + pException + Environment.NewLine);
+            }
+            catch
+            {
+            }
+        }
+    }
+
+    public static class Extensions
+    {
+        public static string ToHtmlColor(this Color pColor)
+        {
+            return string.Format("#{0:X2}{1:X2}{2:X2}", pColor.R, pColor.G, pColor.B);
+        }
+
+        public static string ToBase64String(this Image pImage)
+        {
+            using (MemoryStream lStream = new MemoryStream())
+            {
+                pImage.Save(lStream, ImageFormat.Png);
+                return Convert.ToBase64String(lStream.ToArray());
+            }
+        }
+
+        public static Bitmap Base64StringToBitmap(this string pBase64)
+        {
+            if (string.IsNullOrEmpty(pBase64))
+                return null;
+
+            using (MemoryStream lStream = new MemoryStream(Convert.FromBase64String(pBase64)))
+            using (Image lImage = Image.FromStream(lStream))
+            {
+                return new Bitmap(lImage);
+            }
+        }
+    }
+
+    public static class SdlActivityLog
+    {
+        public static void AddActivity(string pText, ActivityCategory pCategory, int pID, int pUserID)
+        {
+            PmsDatabase.ActivityLog.Add(new PmsDatabase.Activity { Text = pText, Category = pCategory, ID = pID, UserID = pUserID, Date = DateTime.Now });
+        }
+    }
+
+    public static class SdlResources
+    {
+        private static readonly ResourceManager mResources = new ResourceManager("SdlUtils.Strings", typeof(SdlResources).Assembly);
+
+        public static string getValue(string pKey)
+        {
+            return mResources.GetString(pKey) ?? pKey;
+        }
+    }
+}
