@@ -46,6 +46,15 @@ namespace ChannelManagement.Tests
             Crs.UploadVenueChannels(ToBytes(new[] { lInfo }), out string _);
         }
 
+        protected void AddProperty(int pChannelPropertyID, string pHotelCode = null, int pChannelID = BOOKING_COM)
+        {
+            Crs.ChannelProperties.Add(new SPMS2CRS.SdlDB.BDCUploadStruct
+            {
+                VenueID = VENUE,
+                ChannelProperty = new SPMS2CRS.ChannelProperty { ChannelPropertyID = pChannelPropertyID, VenueID = VENUE, ChannelID = pChannelID, PropertyName = "Seaview", HotelCode = pHotelCode, Status = "Open" }
+            });
+        }
+
         protected static void AddRateName(int pRateNameID, string pName, bool pIsPackage = false)
         {
             PmsDatabase.RateNames.Add(new SdlUtils.SdhRateName { RateNameID = pRateNameID, Name = pName, Description = pName + " rate", IsActive = true, IsPackage = pIsPackage });

@@ -69,7 +69,7 @@ namespace ChannelManagement.Tests
         [Fact]
         public void UploadRateRules_WithoutRoomTypeGoesToEveryRoomTypeOfTheRate()
         {
-            Crs.ChannelProperties.Add(new BDCUploadStruct { VenueID = VENUE, ChannelProperty = new SPMS2CRS.ChannelProperty { ChannelPropertyID = 300, VenueID = VENUE, ChannelID = BOOKING_COM } });
+            AddProperty(300);
             Crs.ChannelRateInfos.Add(new SPMS2CRS.SdlVenueChannel.ChannelManagerRateInfo { VenueID = VENUE, ChannelID = BOOKING_COM, ChannelPropertyID = 300, RateNameID = RATE });
             Crs.RoomTypes.Add(new SPMS2CRS.SdlRoomType { VenueID = VENUE, ChannelPropertyID = 300, ProductTypeID = 1 });
             Crs.RoomTypes.Add(new SPMS2CRS.SdlRoomType { VenueID = VENUE, ChannelPropertyID = 300, ProductTypeID = 2 });
