@@ -15,7 +15,7 @@ namespace SdlUtils
             ERROR
         }
 
-        public static string LogFileName = Path.Combine(Path.GetTempPath(), "ChannelManagement.log");
+        private static readonly string mLogFileName = Path.Combine(Path.GetTempPath(), "ChannelManagement.log");
 
         /// <summary>
         /// Writes the exception to the log file; a failure to write is ignored.
@@ -24,7 +24,7 @@ namespace SdlUtils
         {
             try
             {
-                File.AppendAllText(LogFileName, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + pLogType + ": " + pException + Environment.NewLine);
+                File.AppendAllText(mLogFileName, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + pLogType + ": " + pException + Environment.NewLine);
             }
             catch
             {

@@ -84,6 +84,7 @@ namespace ChannelManagement.Tests
             AddMonthRate(14, DateTime.Now, pDayValue: 1500);
             AddExtras(14, 2);
             PmsDatabase.Taxes.Add(new SdlTaxInfo { TaxID = 1, mPercentage = 15, ProductTypeIDs = { 0 } });
+            Crs.RateNames.Add(new SPMS2CRS.SdhRateName { VenueID = VENUE, ChannelID = BOOKING_COM, RateNameID = 12 });
             var lSetup = new List<RatesSetup> { new RatesSetup { PublictRateID = 11 }, new RatesSetup { PublictRateID = 14 } };
 
             var lResponse = new Rates(VENUE, BOOKING_COM, PROPERTY).UploadVenueChannelRates(lSetup, 3);
