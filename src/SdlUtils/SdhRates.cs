@@ -68,7 +68,6 @@ namespace SdlUtils
         }
     }
 
-    [Serializable]
     public class SdhMonthRates
     {
         public List<kRateVals> mRateVals;

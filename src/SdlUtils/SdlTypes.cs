@@ -81,7 +81,6 @@ namespace SdlUtils
         public Color FillColor;
     }
 
-    [Serializable]
     public class SdhReservation
     {
         public int ReservationID;
@@ -116,17 +115,14 @@ namespace SdlUtils
         }
     }
 
-    [Serializable]
     public class SdlFeePolicies
     {
     }
 
-    [Serializable]
     public class SdlAttractions
     {
     }
 
-    [Serializable]
     public class SdlRestaurant
     {
     }
