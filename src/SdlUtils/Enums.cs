@@ -25,6 +25,6 @@ namespace SdlUtils.Enums
     {
         Single = 1,
         PerUnit = 2,
-        onRequest = 3
+        onRequest = 0
     }
 }

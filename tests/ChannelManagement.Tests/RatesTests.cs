@@ -49,10 +49,12 @@ namespace ChannelManagement.Tests
             AddMonthRate(14, DateTime.Now, pProductID: 50, pRateType: (int)RateType.Single);
             AddRateName(15, "Breakfast package", true);
             AddMonthRate(15, DateTime.Now, pProductID: 51);
+            AddRateName(3, "Weekend Saver");
 
             var lSelection = new Rates(VENUE, BOOKING_COM).GetChannelRateSelection();
 
-            Assert.Equal(new[] { -1, 11, 15 }, lSelection.Select(S => S.ID));
+            Assert.Equal(new[] { -1, 11, 15, 3 }, lSelection.Select(S => S.ID));
+            Assert.Contains(new Rates(VENUE, OWN_WEBSITE).GetChannelRateSelection(), S => S.ID == 3);
             Assert.Equal("<None>", lSelection[0].Text);
         }
 
