@@ -447,7 +447,7 @@ namespace ChannelManagement
         {
 			Structs.ResponseStruct response = new Structs.ResponseStruct
 			{
-				Result = true,
+				Result = false,
 				CaptionText = SdlResources.getValue("strResult"),
 				MessageText = SdlResources.getValue("strNotRemVen"),
 			};

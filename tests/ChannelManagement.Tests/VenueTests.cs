@@ -108,11 +108,14 @@ namespace ChannelManagement.Tests
         [Fact]
         public void DeleteVenueInfoFromInternet_RemovesTheVenueOrSaysItCouldNot()
         {
-            Assert.Equal("The venue could not be removed from the internet.", new Venue(8, OWN_WEBSITE).DeleteVenueInfoFromInternet(3).MessageText);
+            var lRefused = new Venue(8, OWN_WEBSITE).DeleteVenueInfoFromInternet(3);
+            Assert.False(lRefused.Result);
+            Assert.Equal("The venue could not be removed from the internet.", lRefused.MessageText);
 
             new SdlVenueInfo(VENUE).UpdateCRSActive(true);
             var lResponse = new Venue(VENUE, OWN_WEBSITE).DeleteVenueInfoFromInternet(3);
 
+            Assert.True(lResponse.Result);
             Assert.StartsWith("The venue information has been removed from the internet.", lResponse.MessageText);
             Assert.Empty(Crs.VenueChannels);
             Assert.False(new SdlVenueInfo(VENUE).CRSActive);
