@@ -256,12 +256,13 @@ namespace SPMS2CRS
         public bool UploadRateRules(byte[] pData)
         {
             List<RateRule> lRules = fromBytes<List<RateRule>>(pData);
+            DateTime lCreated = DateTime.Now;
             foreach (RateRule lRule in lRules)
             {
                 RateRules.Add(new RateRule.Rule
                 {
                     RateRuleID = ++mLastID,
-                    DateCreated = DateTime.Now,
+                    DateCreated = lCreated,
                     VenueID = lRule.VenueID,
                     ChannelID = lRule.ChannelID,
                     ProductTypeID = lRule.ProductTypeID,
@@ -273,7 +274,8 @@ namespace SPMS2CRS
                     FromDate = lRule.FromDate,
                     ToDate = lRule.ToDate,
                     IsActive = lRule.IsActive,
-                    Updated = lRule.Updated,
+                    // Sending a rule on to an online channel marks it as sent.
+                    Updated = lRule.Updated || SdlUtils.SdlCache.IsOnlineChannel(lRule.ChannelID),
                     Guid = lRule.Guid
                 });
             }

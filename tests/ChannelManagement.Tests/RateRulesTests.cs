@@ -55,15 +55,20 @@ namespace ChannelManagement.Tests
         [Fact]
         public void UploadRateRules_SplitsWeekDaysIntoRunsThatReadBackAsOneRule()
         {
-            Upload(Rule(RateRuleType.MinLengthOfStay, 2, pWeekDays: new Rates.RateRuleWeekDays { Monday = true, Tuesday = true, Wednesday = true }));
+            Rates.RateRules lRules = Rules(ROOM_TYPE, Rule(RateRuleType.ClosedOnArrival, 1));
+            lRules.MinLengthOfStay = Rule(RateRuleType.MinLengthOfStay, 2, pWeekDays: new Rates.RateRuleWeekDays { Monday = true, Tuesday = true, Wednesday = true });
+            Rates.UploadRateRules(lRules, VENUE, BOOKING_COM, -1, 3);
 
-            Assert.Equal(new[] { MONDAY, MONDAY.AddDays(7) }, Crs.RateRules.Select(R => R.FromDate));
-            Assert.Equal(new[] { MONDAY.AddDays(2), MONDAY.AddDays(9) }, Crs.RateRules.Select(R => R.ToDate));
-            Assert.Single(Crs.RateRules.Select(R => R.Guid).Distinct());
+            var lWeekDayRuns = Crs.RateRules.Where(R => R.RuleType == (int)RateRuleType.MinLengthOfStay).ToList();
+            Assert.Equal(new[] { MONDAY, MONDAY.AddDays(7) }, lWeekDayRuns.Select(R => R.FromDate));
+            Assert.Equal(new[] { MONDAY.AddDays(2), MONDAY.AddDays(9) }, lWeekDayRuns.Select(R => R.ToDate));
+            Assert.Single(lWeekDayRuns.Select(R => R.Guid).Distinct());
 
-            var lRule = Rates.GetUploadedRateRules(ROOM_TYPE, RATE, VENUE, BOOKING_COM).Single();
+            var lRead = Rates.GetUploadedRateRules(ROOM_TYPE, RATE, VENUE, BOOKING_COM);
+            Assert.Equal(2, lRead.Count);
+            var lRule = lRead.Single(R => R.WeekDays.Count > 0);
             Assert.Equal(new[] { "Monday", "Tuesday", "Wednesday" }, lRule.WeekDays.OrderBy(D => D));
-            Assert.Equal(MONDAY.AddDays(9), lRule.ToDate);
+            Assert.Equal(new[] { MONDAY, MONDAY.AddDays(9) }, new[] { lRule.FromDate, lRule.ToDate });
         }
 
         [Fact]
@@ -102,7 +107,12 @@ namespace ChannelManagement.Tests
             Assert.True(Rates.DeActivateRateRules(new List<int> { lID }, RATE, VENUE, BOOKING_COM, 3));
 
             Assert.False(Crs.RateRules.Single(R => R.RateRuleID == lID).IsActive);
-            Assert.Equal("0", Rates.GetUploadedRateRules(ROOM_TYPE, RATE, VENUE, BOOKING_COM).Single().Value);
+            var lZero = Rates.GetUploadedRateRules(ROOM_TYPE, RATE, VENUE, BOOKING_COM).Single();
+            Assert.Equal("0", lZero.Value);
+
+            Rates.DeActivateRateRules(new List<int> { lZero.RateRuleID }, RATE, VENUE, BOOKING_COM, 3);
+
+            Assert.Empty(Rates.GetUploadedRateRules(ROOM_TYPE, RATE, VENUE, BOOKING_COM));
         }
 
         [Fact]
