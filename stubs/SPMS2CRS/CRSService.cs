@@ -539,11 +539,16 @@ namespace SPMS2CRS
         public bool UploadRoomTypeInfo(byte[] pData, out string pMessage)
         {
             SdlRoomType lRoomType = fromBytes<SdlRoomType>(pData);
-            if (findProperty(lRoomType.ChannelPropertyID) == null)
+            BDCUploadStruct lProperty = findProperty(lRoomType.ChannelPropertyID);
+            if (lProperty == null)
             {
                 pMessage = "Channel property " + lRoomType.ChannelPropertyID + " not found";
                 return false;
             }
+
+            // Booking.com hands out the room code when the room type is created on its property.
+            if (lProperty.ChannelProperty.ChannelID == (int)SdlUtils.Enums.ChannelID.BookingCom && string.IsNullOrEmpty(lRoomType.BookingComRoomCode))
+                lRoomType.BookingComRoomCode = (++mLastID).ToString();
 
             RoomTypes.RemoveAll(R => R.VenueID == lRoomType.VenueID && R.ProductTypeID == lRoomType.ProductTypeID);
             RoomTypes.Add(lRoomType);

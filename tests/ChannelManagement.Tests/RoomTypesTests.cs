@@ -103,9 +103,12 @@ namespace ChannelManagement.Tests
             AddRoomType(4, "Hourly", pIs24Hours: false);
             AddRoomType(5, "Family");
             AddRoomType(6, "Closed wing", pWithRoom: false);
-            Crs.RoomTypes.Add(new SdlRoomType { VenueID = VENUE, ChannelPropertyID = PROPERTY, ProductTypeID = 1, BookingComRoomCode = "DBL" });
-            Crs.RoomTypes.Add(new SdlRoomType { VenueID = VENUE, ChannelPropertyID = 301, ProductTypeID = 2 });
-            var lChannelRoomTypes = new List<WebRoomType> { new() { BookingComRoomCode = "XYZ" }, new() { BookingComRoomCode = "DBL" } };
+            AddProperty(301);
+            BookingsCom.UploadRoomTypes(new List<BookingsCom.BookingComRoomTypeDetails> { Details(1, 2) }, VENUE, PROPERTY, BOOKING_COM);
+            BookingsCom.UploadRoomTypes(new List<BookingsCom.BookingComRoomTypeDetails> { Details(2, 1) }, VENUE, 301, BOOKING_COM);
+            string lCode = Rooms.GetWebRoomTypes(VENUE).Single(R => R.ProductTypeID == 1).BookingComRoomCode;
+            BookingsCom.UploadRoomTypes(new List<BookingsCom.BookingComRoomTypeDetails> { Details(1, 2) }, VENUE, PROPERTY, BOOKING_COM);
+            var lChannelRoomTypes = new List<WebRoomType> { new() { BookingComRoomCode = "XYZ" }, new() { BookingComRoomCode = lCode } };
 
             var lMatch = BookingsCom.GetRoomTypeMatch(lChannelRoomTypes, VENUE, BOOKING_COM, PROPERTY);
 
