@@ -131,7 +131,7 @@ namespace ChannelManagement
         {
             using (MemoryStream ms = new MemoryStream(pData))
             {
-                BinaryFormatter bf = new BinaryFormatter();
+                BinaryFormatter bf = new BinaryFormatter { Binder = new CRSSerializationBinder() };
                 return (T)bf.Deserialize(ms);
             }
         }

@@ -933,7 +933,7 @@ namespace ChannelManagement
                         {
                             using (MemoryStream ms = new MemoryStream(lData))
                             {
-                                BinaryFormatter formatter = new BinaryFormatter();
+                                BinaryFormatter formatter = new BinaryFormatter { Binder = new CRSSerializationBinder() };
                                 lPolicy = (List<SPMS2CRS.SdlRoomType.PolicySetup>)formatter.Deserialize(ms);
                             }
                         }
@@ -997,7 +997,7 @@ namespace ChannelManagement
                 if (SdlCache.PMS2WEB.GetVenueChannelRateRules(pVenueID, pChannelID, pPublicRateID, out lData))
                 {
                     MemoryStream ms = new MemoryStream(lData);
-                    BinaryFormatter binFormatter = new BinaryFormatter();
+                    BinaryFormatter binFormatter = new BinaryFormatter { Binder = new CRSSerializationBinder() };
                     lSdlRules = (RateRule.Rule[])binFormatter.Deserialize(ms);
                     ms.Close();
                 }
@@ -1115,7 +1115,7 @@ namespace ChannelManagement
                 if (SdlCache.PMS2WEB.GetVenueChannelRateRules(pVenueID, pChannelID, pPublicRateID, out lData))
                 {
                     MemoryStream ms = new MemoryStream(lData);
-                    BinaryFormatter binFormatter = new BinaryFormatter();
+                    BinaryFormatter binFormatter = new BinaryFormatter { Binder = new CRSSerializationBinder() };
                     lSdlRules = (RateRule.Rule[])binFormatter.Deserialize(ms);
                     ms.Close();
                 }
@@ -1397,7 +1397,7 @@ namespace ChannelManagement
                 {
                     if (lVals.mProductID >= 0)
                     {
-                        if (lVals.mRateType == (int)RateType.PerUnit)
+                        if (lVals.mRateType == (int)RateType.Single)
                         {
                             pMessage = "Package rate selected has an invalid rate for the Extra product, " + SdhProducts.GetProductDescription(lVals.mProductID)
                                       + ".\nRates for the extras must be a Per Person or Per Unit rate";
@@ -1506,7 +1506,7 @@ namespace ChannelManagement
                 {
                     using (MemoryStream ms = new MemoryStream(lData))
                     {
-                        BinaryFormatter formatter = new BinaryFormatter();
+                        BinaryFormatter formatter = new BinaryFormatter { Binder = new CRSSerializationBinder() };
                         CRSProducts = (SPMS2CRS.SdlProduct[])formatter.Deserialize(ms);
                     }
                 }

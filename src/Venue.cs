@@ -50,7 +50,7 @@ namespace ChannelManagement
 				var lCalendarDisplayIndexes = new int[2];
 				if (lDisplayParts != null && lDisplayParts.Length > 0)
 				{
-					for (int i = 0; i < lDisplayParts.Length; i++)
+					for (int i = 0; i < lDisplayParts.Length && i < lCalendarDisplayIndexes.Length; i++)
 						Int32.TryParse(lDisplayParts[i], out lCalendarDisplayIndexes[i]);
 				}
 
@@ -124,7 +124,7 @@ namespace ChannelManagement
                 {
                     using ( lStream = new System.IO.MemoryStream(lResult))
                     {
-                        BinaryFormatter lFormatter2 = new BinaryFormatter();
+                        BinaryFormatter lFormatter2 = new BinaryFormatter { Binder = new CRSSerializationBinder() };
                         lVenue = (SdlVenue)lFormatter2.Deserialize(lStream);
                     }
                 }

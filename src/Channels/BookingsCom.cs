@@ -29,7 +29,7 @@ namespace ChannelManagement.Channels
                 {
                     using (MemoryStream ms = new MemoryStream(vBinPropertyInfo))
                     {
-                        BinaryFormatter bf = new BinaryFormatter();
+                        BinaryFormatter bf = new BinaryFormatter { Binder = new CRSSerializationBinder() };
                         vPropertyInfo = (PropertyInfoStruct)bf.Deserialize(ms);
                     }
                 }
@@ -56,7 +56,7 @@ namespace ChannelManagement.Channels
 
                     using (MemoryStream ms = new MemoryStream(vBDCPromotionsBytes))
                     {
-                        BinaryFormatter bf = new BinaryFormatter();
+                        BinaryFormatter bf = new BinaryFormatter { Binder = new CRSSerializationBinder() };
                         vPromList = (List<SPMS2CRS.BDCPromotion>)bf.Deserialize(ms);
                     }
 
@@ -126,7 +126,7 @@ namespace ChannelManagement.Channels
 
                     using (MemoryStream ms = new MemoryStream(vBDCOpportunitiesBytes))
                     {
-                        BinaryFormatter bf = new BinaryFormatter();
+                        BinaryFormatter bf = new BinaryFormatter { Binder = new CRSSerializationBinder() };
                         vOppList = (List<SPMS2CRS.BDCOpportunity>)bf.Deserialize(ms);
                     }
 
@@ -361,7 +361,7 @@ namespace ChannelManagement.Channels
 
                     using (MemoryStream ms = new MemoryStream(vChannelPropertiesBytes))
                     {
-                        BinaryFormatter bf = new BinaryFormatter();
+                        BinaryFormatter bf = new BinaryFormatter { Binder = new CRSSerializationBinder() };
                         vChannelPropArray = (SPMS2CRS.ChannelProperty[])bf.Deserialize(ms);
                     }
 
@@ -397,7 +397,7 @@ namespace ChannelManagement.Channels
 
                     using (MemoryStream ms = new MemoryStream(vPoliciesBytes))
                     {
-                        BinaryFormatter bf = new BinaryFormatter();
+                        BinaryFormatter bf = new BinaryFormatter { Binder = new CRSSerializationBinder() };
                         vPolList = (List<SPMS2CRS.SdlRoomType.PolicySetup>)bf.Deserialize(ms);
                     }
 
@@ -912,7 +912,7 @@ namespace ChannelManagement.Channels
 
                     using (MemoryStream ms = new MemoryStream(vAirbnbCancelReasonsBin))
                     {
-                        BinaryFormatter bf = new BinaryFormatter();
+                        BinaryFormatter bf = new BinaryFormatter { Binder = new CRSSerializationBinder() };
                         vAirbnbCancelReasonsList = (List<SPMS2CRS.AirbnbCancelReason>)bf.Deserialize(ms);
                     }
 

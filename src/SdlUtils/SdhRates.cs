@@ -27,7 +27,7 @@ namespace SdlUtils
 
         /// <summary>
         /// A package can be sold on a channel when its extras keep to that channel's rules:
-        /// at most 4, none at a Single rate on an OTA; at most 10, none Per Unit on the own website.
+        /// at most 4 on an OTA, at most 10 on the own website, and none at a Single rate.
         /// </summary>
         public static bool IsValidChannelPackage(int pRateNameID, bool pOwnWebsiteChannel)
         {
@@ -35,7 +35,7 @@ namespace SdlUtils
             List<SdhMonthRates.kRateVals> lExtras = lMonthRates.mRateVals.Where(R => R.mProductID >= 0).ToList();
 
             if (pOwnWebsiteChannel)
-                return lExtras.Count <= 10 && !lExtras.Any(R => R.mRateType == (int)RateType.PerUnit);
+                return lExtras.Count <= 10 && !lExtras.Any(R => R.mRateType == (int)RateType.Single);
 
             return lExtras.Count <= 4 && !lExtras.Any(R => R.mRateType == (int)RateType.Single);
         }

@@ -1,8 +1,13 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Resources;
+using System.Runtime.Serialization;
 using SdlUtils.Enums;
 
 namespace SdlUtils
@@ -29,6 +34,33 @@ namespace SdlUtils
             catch
             {
             }
+        }
+    }
+
+    /// <summary>
+    /// Lets a BinaryFormatter build only the CRS contract types (namespace SPMS2CRS) and the
+    /// framework types that they carry, so that bytes downloaded from the CRS make no other object.
+    /// </summary>
+    public sealed class CRSSerializationBinder : SerializationBinder
+    {
+        private static readonly Assembly[] mAssemblies = { typeof(object).Assembly, typeof(Bitmap).Assembly, typeof(SPMS2CRS.SdlVenue).Assembly };
+        private static readonly Type[] mFrameworkTypes = { typeof(object), typeof(string), typeof(decimal), typeof(DateTime), typeof(Guid), typeof(ArrayList), typeof(List<>), typeof(Bitmap) };
+
+        public override Type BindToType(string pAssemblyName, string pTypeName)
+        {
+            Type lType = Type.GetType(pTypeName + ", " + pAssemblyName, A => mAssemblies.FirstOrDefault(K => K.GetName().Name == A.Name), null, false);
+            if (lType == null || !isAllowed(lType))
+                throw new SerializationException("The CRS sent a type that is not permitted: " + pTypeName);
+            return lType;
+        }
+
+        private static bool isAllowed(Type pType)
+        {
+            if (pType.IsArray)
+                return isAllowed(pType.GetElementType());
+            if (pType.IsConstructedGenericType)
+                return isAllowed(pType.GetGenericTypeDefinition()) && pType.GetGenericArguments().All(isAllowed);
+            return pType.IsPrimitive || mFrameworkTypes.Contains(pType) || (pType.Namespace ?? "").StartsWith("SPMS2CRS");
         }
     }
 

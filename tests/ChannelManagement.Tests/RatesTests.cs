@@ -54,7 +54,7 @@ namespace ChannelManagement.Tests
             var lSelection = new Rates(VENUE, BOOKING_COM).GetChannelRateSelection();
 
             Assert.Equal(new[] { -1, 11, 15, 3 }, lSelection.Select(S => S.ID));
-            Assert.Contains(new Rates(VENUE, OWN_WEBSITE).GetChannelRateSelection(), S => S.ID == 3);
+            Assert.Equal(new[] { -1, 11, 15, 3 }, new Rates(VENUE, OWN_WEBSITE).GetChannelRateSelection().Select(S => S.ID));
             Assert.Equal("<None>", lSelection[0].Text);
         }
 
@@ -107,6 +107,8 @@ namespace ChannelManagement.Tests
         {
             AddRateName(14, "Dinner package", true);
             AddExtras(14, 1);
+            PmsDatabase.Products.Add(new SdhProduct { ProductID = 60, Name = "Transfer", Description = "Transfer", IsActive = true, Price = 200 });
+            AddMonthRate(14, DateTime.Now, 60, (int)RateType.PerUnit);
 
             var lResponse = new Rates(VENUE, OWN_WEBSITE).UploadVenueChannelRates(OwnWebsiteSetup(14, "Dinner"), 3);
 
@@ -114,7 +116,7 @@ namespace ChannelManagement.Tests
             var lRates = new Rates(VENUE, OWN_WEBSITE).GetVenueChannelRates();
             Assert.Equal(new[] { 14, 11, -1, -1 }, lRates.Select(R => R.PublictRateID));
             Assert.Equal("Dinner", lRates[0].IncludedPriceText);
-            Assert.Equal(new[] { 50 }, Crs.Products.Select(P => P.PMSProductID));
+            Assert.Equal(new[] { 50, 60 }, Crs.Products.Select(P => P.PMSProductID));
             Assert.Equal(new[] { 11, 14 }, Crs.RateNames.Select(R => R.RateNameID).OrderBy(I => I));
         }
 
@@ -122,7 +124,7 @@ namespace ChannelManagement.Tests
         [InlineData(false, 1, (int)RateType.Single, "Rates for the extras must be a Per Person or Sliding rate")]
         [InlineData(false, 5, 0, "Maximum 4 extra products per package permitted")]
         [InlineData(true, 11, 0, "Maximum 10 extra products per package permitted")]
-        [InlineData(true, 1, (int)RateType.PerUnit, "Rates for the extras must be a Per Person or Per Unit rate")]
+        [InlineData(true, 1, (int)RateType.Single, "Rates for the extras must be a Per Person or Per Unit rate")]
         public void UploadVenueChannelRates_RefusesInvalidPackageExtras(bool pOwnWebsite, int pExtras, int pRateType, string pMessage)
         {
             AddRateName(14, "Dinner package", true);

@@ -22,7 +22,7 @@ namespace ChannelManagement.Tests
         {
             AddRateName(11, "Standard");
             AddRateName(14, "Dinner package", true);
-            PmsDatabase.Venues[0].CalendarDisplay = "14";
+            PmsDatabase.Venues[0].CalendarDisplay = "12,14,11";
             new Rates(VENUE, OWN_WEBSITE).UploadRateName(11);
             new Rates(VENUE, BOOKING_COM).UploadRateName(11);
             new Rates(VENUE, BOOKING_COM).UploadRateName(14);
