@@ -192,7 +192,7 @@ namespace ChannelManagement
                                     {
                                         //Create Sdl Product Category(s)
                                         lPkgCatUploadResponse = createCRSPackageCategories(ref lCRSExtrasTypeID, ref lCRSExtrasTaxedTypeID, mChannelID);
-                                        if (!lPkgCatUploadResponse.Result) lResponse = lPkgCatUploadResponse;
+                                        if (!lPkgCatUploadResponse.Result) return lPkgCatUploadResponse;
                                         lCRSProds = loadProductsFromWeb();
 
                                         foreach (int lDataID in lPkgProds)
@@ -202,8 +202,7 @@ namespace ChannelManagement
                                             if (lPMSProd != null && SdlCache.IsNonAccommodation(lPMSProd.ProductID) && lPMSProd.IsActive && lPMSProd.ProductID == lDataID)
                                             {
                                                 List<int> lTaxIDs = SdhTaxes.GetTaxIDs(lPMSProd.ProductTypeID);
-                                                if (lTaxIDs != null)
-                                                    lResidualVariables = lTaxIDs.Count > 0;
+                                                lResidualVariables = lTaxIDs != null && lTaxIDs.Count > 0;
                                                 lCRSProductTypeID = lResidualVariables ? lCRSExtrasTaxedTypeID : lCRSExtrasTypeID;
                                                 lCreateCRSProductExtra = true;
                                                 ProdKey = -1;
@@ -724,8 +723,9 @@ namespace ChannelManagement
             string lChannel = string.Empty;
             if (mChannelID > 0) lChannel = ((ChannelID)mChannelID).ToString();
 
-            SdlActivityLog.AddActivity("User successfully uploaded channel rates - " + lRateName + " to : " + lChannel,
-                ActivityCategory.ContentAndReports, -1, pActiveUserID);
+            if (lResult)
+                SdlActivityLog.AddActivity("User successfully uploaded channel rates - " + lRateName + " to : " + lChannel,
+                    ActivityCategory.ContentAndReports, -1, pActiveUserID);
 
             return lResult;
         }
@@ -937,6 +937,8 @@ namespace ChannelManagement
                                 lPolicy = (List<SPMS2CRS.SdlRoomType.PolicySetup>)formatter.Deserialize(ms);
                             }
                         }
+                        if (lPolicy == null)
+                            return false;
                         foreach (SPMS2CRS.SdlRoomType.PolicySetup lSetup in lPolicy)
                         {
                             if (lSetup.RateNameID == lRule.PublicRateID)
@@ -1120,7 +1122,7 @@ namespace ChannelManagement
                     ms.Close();
                 }
 
-                List<RateRule.Rule> lRules = lSdlRules.Where(R => pRateRuleIDs.Contains(R.RateRuleID)).ToList();
+                List<RateRule.Rule> lRules = lSdlRules?.Where(R => pRateRuleIDs.Contains(R.RateRuleID)).ToList();
                 if (lRules != null && lRules.Count > 0)
                 {
                     deActivateRateRules(lRules, pChannelID);
@@ -1426,7 +1428,8 @@ namespace ChannelManagement
                 lCRSProductTypeID;
             bool lCreateCRSProductExtra = false, lResidualVariables = false;
 
-            createCRSPackageCategories(ref lCRSExtrasProductTypeID, ref lCRSExtrasTaxedProductTypeID, pChannelID);
+            lResponse = createCRSPackageCategories(ref lCRSExtrasProductTypeID, ref lCRSExtrasTaxedProductTypeID, pChannelID);
+            if (!lResponse.Result) return lResponse;
 
             SPMS2CRS.SdlProduct[] lCRSProds = loadProductsFromWeb();
 
@@ -1437,8 +1440,7 @@ namespace ChannelManagement
                 if (lPMSProd != null && SdlCache.IsNonAccommodation(lPMSProd.ProductID) && lPMSProd.IsActive && lPMSProd.ProductID == lDataID)
                 {
                     List<int> lTaxIDs = SdhTaxes.GetTaxIDs(lPMSProd.ProductTypeID);
-                    if (lTaxIDs != null)
-                        lResidualVariables = lTaxIDs.Count > 0;
+                    lResidualVariables = lTaxIDs != null && lTaxIDs.Count > 0;
                     lCRSProductTypeID = lResidualVariables ? lCRSExtrasTaxedProductTypeID : lCRSExtrasProductTypeID;
                     lCreateCRSProductExtra = true;
 
@@ -1511,9 +1513,10 @@ namespace ChannelManagement
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                CRSProducts = null;
+                Utils.WriteLog(ex, Utils.LogType.LogFile);
+                throw new Exception("Could not download venue products", ex);
             }
 
             return CRSProducts;

@@ -283,7 +283,7 @@ namespace ChannelManagement
                     lFormatter3.Serialize(lStream, lVenue);
                 }
 
-                if (SdlCache.PMS2WEB.UploadVenueInfo(lStream.ToArray()))
+                if (SdlCache.Interfaces.CRSSync && SdlCache.PMS2WEB.UploadVenueInfo(lStream.ToArray()))
                 {
                     // Uploaded, set activity
                     pVenue.UpdateCRSActive(true);

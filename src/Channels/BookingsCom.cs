@@ -36,6 +36,7 @@ namespace ChannelManagement.Channels
             }
             catch (Exception ex)
             {
+                pMessage = ex.Message;
                 Utils.WriteLog(ex, Utils.LogType.ERROR);
             }
 
@@ -955,6 +956,7 @@ namespace ChannelManagement.Channels
             }
             catch (Exception ex)
             {
+                pMessage = ex.Message;
                 Utils.WriteLog(ex, Utils.LogType.ERROR);
             }
 
