@@ -44,7 +44,7 @@ namespace SdlUtils
     public sealed class CRSSerializationBinder : SerializationBinder
     {
         private static readonly Assembly[] mAssemblies = { typeof(object).Assembly, typeof(Bitmap).Assembly, typeof(SPMS2CRS.SdlVenue).Assembly };
-        private static readonly Type[] mFrameworkTypes = { typeof(object), typeof(string), typeof(decimal), typeof(DateTime), typeof(Guid), typeof(ArrayList), typeof(List<>), typeof(Bitmap) };
+        private static readonly Type[] mFrameworkTypes = { typeof(string), typeof(decimal), typeof(DateTime), typeof(Guid), typeof(ArrayList), typeof(List<>), typeof(Bitmap) };
 
         public override Type BindToType(string pAssemblyName, string pTypeName)
         {
